@@ -15,7 +15,7 @@ namespace EvveLia
 
         public static Uri getUrl(string ver)
         {
-            return new Uri("file:///" + rutalocal + "/" + ver + "/app.html");
+            return new Uri(Path.GetFullPath(rutalocal + "/" + ver + "/app.html"));
         }
 
         /// <returns>version</returns>
