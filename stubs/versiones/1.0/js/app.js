@@ -1,0 +1,3 @@
+document.addEventListener("deviceready", function () {
+    document.getElementById("estado").textContent = "EvveLia 1.0 lista";
+});
