@@ -57,6 +57,7 @@ namespace EvveLia
                 Console.WriteLine("Version no valida : " + id);
                 return null;
             }
+            bool existia = Directory.Exists(newPath);
             try
             {
                 Directory.CreateDirectory(newPath);
@@ -91,7 +92,10 @@ namespace EvveLia
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
-                Directory.Delete(newPath, true);
+                if (!existia)
+                {
+                    Directory.Delete(newPath, true);
+                }
             }
             return null;
         }

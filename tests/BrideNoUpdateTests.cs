@@ -90,6 +90,7 @@ namespace EvveLia
         [InlineData("../x", "/app.html")]
         [InlineData("2", "/../../x")]
         [InlineData("2", "/js/falta.js")]
+        [InlineData("1", "/js/falta.js")]
         public void rechazaYQuedaLaLocal(string id, string archivo)
         {
             enDisco("1");
