@@ -65,7 +65,7 @@ namespace EvveLia
                 String jsdoc = Environment.CurrentDirectory + "/www/cordova.js";
                 Console.WriteLine(jsdoc);
                 File.Copy(jsdoc, newPath + "/cordova.js", true);
-                WebClient client = new WebClient();
+                using (WebClient client = new WebClient())
                 foreach (JValue archivo in archivos)
                 {
                     String source = serverEvronia + "/m" + archivo.ToString();
