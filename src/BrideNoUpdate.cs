@@ -25,8 +25,7 @@ namespace EvveLia
 
             try
             {
-                Dictionary<string, string> HttpRequestDictionary = new Dictionary<string, string>();
-                string jsonResponse = HttpUtil.doPost(serverEvronia + "/rest3/app/version", HttpRequestDictionary);
+                string jsonResponse = HttpUtil.doPost(serverEvronia + "/rest3/app/version", new Dictionary<string, string>());
                 JObject data = JsonConvert.DeserializeObject<JObject>(jsonResponse);
                 if (((string)data["mensaje"]).Equals("OK"))
                 {
