@@ -76,10 +76,10 @@ namespace EvveLia
                     int ib = archivo.ToString().IndexOf("/", 2);
                     while (ib > 0)
                     {
-                        string str = newPath + archivo.ToString().Substring(0, ib);
-                        if (!Directory.Exists(str))
+                        string carpeta = newPath + archivo.ToString().Substring(0, ib);
+                        if (!Directory.Exists(carpeta))
                         {
-                            Directory.CreateDirectory(str);
+                            Directory.CreateDirectory(carpeta);
                         }
                         ib = archivo.ToString().IndexOf("/", ib + 2);
                     }
